@@ -9,6 +9,7 @@ namespace BulkInsert
         static void Main(string[] args)
 		  {
 			   Bulk1();   
+			   Bulk2();
 		  }
 		  static private void Bulk1()
 		  {
@@ -24,6 +25,7 @@ namespace BulkInsert
 					max_lvl tinyint)", conn);
 				SqlCommand select1 = new SqlCommand("select * from jobs",conn);
 				conn.Open();
+				create_table.ExecuteNonQuery();
 				SqlDataReader reader = select1.ExecuteReader();
             cstring = GetConnectStringFromConfigFile();
             SqlBulkCopy bc = new SqlBulkCopy(cstring);
