@@ -18,7 +18,7 @@ namespace BulkInsert
             SqlConnection conn = new SqlConnection(cstring);
 
             // create fake user table: newjobs
-            SqlCommand create_table = new SqlCommand(@"create table newjobs(
+            SqlCommand create_table = new SqlCommand(@"drop table if exists newjobs; create table newjobs(
 					job_id smallint primary key,
 					job_desc varchar(30),
 					min_lvl tinyint,

@@ -23,6 +23,9 @@ public class BulkCopyProgramTests
 
         Assert.Equal(new[] { "1|New Hire|10|10", "2|Editor|200|250" }, Rows(db, "select * from newjobs order by job_id"));
         Assert.Equal(new[] { "7|first|2026-01-02", "8|second|" }, Rows(db, "select * from order_history order by order_hist_id"));
+
+        Assembly.Load("ADONetSqlBulkCopy").EntryPoint.Invoke(null, new object[] { Array.Empty<string>() });
+        Assert.Equal(2, Rows(db, "select * from newjobs").Count);
     }
 
     static List<string> Rows(SqliteConnection db, string sql)
