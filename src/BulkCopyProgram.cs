@@ -30,7 +30,7 @@ namespace BulkInsert
             cstring = GetConnectStringFromConfigFile();
             SqlBulkCopy bc = new SqlBulkCopy(cstring);
             bc.DestinationTableName = "newjobs";
-            bc.WriteToServer((System.Data.IDataReader)reader);
+            bc.WriteToServer(reader);
        }
 
 
